@@ -544,44 +544,7 @@ namespace OpcClient
 				if(reuslt == null)
 					return;
 
-				opcItem.bNewRead = true;
-
-				opcItem.reuslt = reuslt[0].ResultID;
-				opcItem.timeStamp = reuslt[0].Timestamp;
-
-				// A null value updates only quality; readData keeps the last good value, and bFlag
-				// false marks the item as having no current value.
-				if(reuslt[0].Value == null)
-				{
-					if(opcItem.quality != reuslt[0].Quality)
-					{
-						opcItem.quality = reuslt[0].Quality;
-
-						if(plcScanComm.comShareClass.bShareDllExist)
-                            plcScanComm.comShareClass.comOpcShareDataChanged(opcGroup.pServer != null ? opcGroup.pServer.accessName : "",
-								opcGroup.groupName, opcItem.itemName, opcItem.readData, opcItem.quality);
-						
-					}
-
-					opcItem.bFlag = false;
-				}
-				else
-				{
-					// Values are compared as object references, so a boxed value equal in content
-					// to the previous one still counts as changed and is passed on.
-					if(opcItem.readData != reuslt[0].Value || opcItem.quality != reuslt[0].Quality)
-					{
-						opcItem.readData = reuslt[0].Value;
-						opcItem.quality = reuslt[0].Quality;
-						
-						if(plcScanComm.comShareClass.bShareDllExist)
-                            plcScanComm.comShareClass.comOpcShareDataChanged(opcGroup.pServer != null ? opcGroup.pServer.accessName : "",
-								opcGroup.groupName, opcItem.itemName, opcItem.readData, opcItem.quality);
-						
-					}
-
-					opcItem.bFlag = true;
-				}
+				opcReadWriteGroupLoopClass.setItemReadResult(opcGroup, opcItem, reuslt[0]);
 
 				// Only one item per server is read for each period; the loop exists to skip
 				// unusable groups.
