@@ -1,6 +1,6 @@
 // Stand-in for the OPC .NET API and for the OPC DA server it talks to: only what the program calls.
 // The server's address space is the text file <ProgID>.txt in the program's folder, one
-// itemID=value a line, read anew at every call.
+// itemID=value a line, read anew at every call; the connection is lost once the file has gone.
 using System;
 using System.Collections;
 using System.IO;
@@ -137,6 +137,7 @@ namespace Opc.Da
 
 		private Hashtable readItems()
 		{
+			this.bConnected = this.bConnected && File.Exists(this.strFile);
 			if(!this.bConnected)
 				throw new Exception("The server is not connected.");
 			Hashtable items = new Hashtable();
