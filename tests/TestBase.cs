@@ -15,6 +15,7 @@ public class TestBase : IDisposable
 	protected string strPath = Path.Combine(Path.GetTempPath(), "opcClientTest" + Guid.NewGuid().ToString("N"));
 	protected Form frmModal = null;
 	protected bool bOkRefused = false;
+	System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 
 	public TestBase()
 	{
@@ -28,6 +29,8 @@ public class TestBase : IDisposable
 
 	public void Dispose()
 	{
+		Form1.bCloseByCallEditor = true;
+		this.timer.Dispose();
 		foreach(Form frm in Application.OpenForms.Cast<Form>().ToArray())
 			frm.Close();
 		Directory.Delete(this.strPath, true);
@@ -76,17 +79,18 @@ public class TestBase : IDisposable
 		}
 	}
 
-	// answers the next modal form: fills its text boxes (strings), check boxes (bools) and
+	// answers the next modal form that opens: fills its text boxes (strings), check boxes (bools) and
 	// numbers (ints) in order, then presses OK or sets the result
 	protected void answer(DialogResult result, params object[] arrInput)
 	{
-		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-		timer.Tick += delegate
+		Form[] arrOld = Application.OpenForms.Cast<Form>().ToArray();
+		this.timer = new System.Windows.Forms.Timer { Interval = 50 };
+		this.timer.Tick += delegate
 		{
-			Form frm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+			Form frm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && !arrOld.Contains(f));
 			if(frm == null)
 				return;
-			timer.Stop();
+			this.timer.Stop();
 			this.frmModal = frm;
 			Queue input = new Queue(arrInput);
 			foreach(Control control in frm.Controls)
@@ -105,6 +109,6 @@ public class TestBase : IDisposable
 			if(frm.DialogResult == DialogResult.None)
 				frm.DialogResult = result;
 		};
-		timer.Start();
+		this.timer.Start();
 	}
 }
