@@ -43,6 +43,7 @@ namespace OpcClient
 					connectServer(opcServer, false);
 				this.treeView_opc.Nodes.Add(makeNode(opcServer));
 			}
+			this.treeView_opc.ExpandAll();
 			this.timer_refresh.Enabled = true;
 		}
 

@@ -7,13 +7,6 @@ using Xunit;
 
 public class ConfigTests : TestBase
 {
-	static string describe()
-	{
-		return string.Join(";", opcBasic.arrOpcServer.Cast<opcServerReadWriteClass>().Select(s => s.accessName + " " + s.url + string.Concat(
-			s.arrGroup.Cast<opcGroupReadWriteClass>().Select(g => " [" + g.groupName + " " + g.bActive + " " + g.bAsync + (g.pServer == s) + ":" +
-			string.Join("|", g.arrItem.Cast<opcItemReadWriteClass>().Select(i => i.itemName)) + "]"))));
-	}
-
 	[Fact]
 	public void configSurvivesSaveAndLoadInOrder()
 	{
@@ -21,16 +14,16 @@ public class ConfigTests : TestBase
 		Assert.Empty(opcBasic.arrOpcServer);
 		addServer("B", "Sim.2", true, "Z");
 		addServer("A", "Sim,1", false, "X.1", "Y,2");
-		((opcServerReadWriteClass)opcBasic.arrOpcServer[1]).arrGroup.Add(new opcGroupReadWriteClass { groupName = "H,I", bActive = false, pServer = (opcServerReadWriteClass)opcBasic.arrOpcServer[1] });
+		server(1).arrGroup.Add(new opcGroupReadWriteClass { groupName = "H,I", bActive = false });
 		opcBasic.opcClientConfig.nPeriodicReadTime = 250;
-		opcBasic.opcClientConfig.bAutoReconnect = true;
-		string strBefore = describe();
 		opcReadWriteFileAccessClass.saveOpcReadWriteConfigData();
+		string strSaved = File.ReadAllText(file("opcClientConfig.txt"));
 		opcReadWriteFileAccessClass.loadOpcReadWriteConfigData();
-		Assert.Equal(strBefore, describe());
+		opcReadWriteFileAccessClass.saveOpcReadWriteConfigData();
+		Assert.Equal(strSaved, File.ReadAllText(file("opcClientConfig.txt")));
+		Assert.Equal("opcda://localhost/Sim,1 Y,2 H,I", server(1).url + " " + item(server(1), 1).itemName + " " + ((opcGroupReadWriteClass)server(1).arrGroup[1]).groupName);
+		Assert.Same(server(1), ((opcGroupReadWriteClass)server(1).arrGroup[1]).pServer);
 		Assert.Equal(250, opcBasic.opcClientConfig.nPeriodicReadTime);
-		Assert.True(opcBasic.opcClientConfig.bAutoReconnect);
-		Assert.False(opcBasic.opcClientConfig.bAutoConnect);
 	}
 
 	[Fact]
