@@ -707,18 +707,18 @@ namespace OpcClient
 		private void menuItem_group_Select(object sender, System.EventArgs e)
 		{
 			int nServerPos = 0;
-			bool b_1 = opcGroupItemReadRegisterForm.formThis.getTreeFromServerNamePos(ref nServerPos);
-			if(!b_1)
+			bool bServerSelected = opcGroupItemReadRegisterForm.formThis.getTreeFromServerNamePos(ref nServerPos);
+			if(!bServerSelected)
 			{
-				groupMenuEnableDisable(b_1);
+				groupMenuEnableDisable(bServerSelected);
 				return;
 			}
 
 			int nGroupPos = 0;
 			// Group menu items are enabled only when both a server and a group are found in the
 			// tree.
-			bool b_2 = opcGroupItemReadRegisterForm.formThis.getTreefromGroupNamePos(ref nGroupPos, false);
-			groupMenuEnableDisable(b_2);
+			bool bGroupSelected = opcGroupItemReadRegisterForm.formThis.getTreefromGroupNamePos(ref nGroupPos, false);
+			groupMenuEnableDisable(bGroupSelected);
 		}
 
 		private void menuItem_addGroup2_Click(object sender, System.EventArgs e)
@@ -758,28 +758,28 @@ namespace OpcClient
 		private void menuItem_item_Select(object sender, System.EventArgs e)
 		{
 			int nServerPos = 0;
-			bool b_1 = opcGroupItemReadRegisterForm.formThis.getTreeFromServerNamePos(ref nServerPos);
-			if(!b_1)
+			bool bServerSelected = opcGroupItemReadRegisterForm.formThis.getTreeFromServerNamePos(ref nServerPos);
+			if(!bServerSelected)
 			{
-				itemMenuEnableDisable(b_1);
+				itemMenuEnableDisable(bServerSelected);
 				return;
 			}
 
 			// 입력 또는 수정인 경우에는 요구하는 레벨에서
 			// 등록된 정보가 없을경우에는 하나상위의 노드에서도
 			int nGroupPos = 0;
-			bool b_2 = opcGroupItemReadRegisterForm.formThis.getTreefromGroupNamePos(ref nGroupPos, false);
-			if(!b_2)
+			bool bGroupSelected = opcGroupItemReadRegisterForm.formThis.getTreefromGroupNamePos(ref nGroupPos, false);
+			if(!bGroupSelected)
 			{
-				itemMenuEnableDisable(b_2);
+				itemMenuEnableDisable(bGroupSelected);
 				return;
 			}
 
 			int nItemPos = 0;
 			// Item menu items need a server, a group and an item found in the tree, checked in
 			// that order.
-			bool b_3 = opcGroupItemReadRegisterForm.formThis.getTreeFromItemNamePos(ref nItemPos, false);
-			itemMenuEnableDisable(b_3);
+			bool bItemSelected = opcGroupItemReadRegisterForm.formThis.getTreeFromItemNamePos(ref nItemPos, false);
+			itemMenuEnableDisable(bItemSelected);
 		}
 
 		private void menuItem_addItem2_Click(object sender, System.EventArgs e)
