@@ -45,7 +45,7 @@ namespace OpcClient
 		private System.Windows.Forms.MenuItem menuItem_Exit;
 		private System.Windows.Forms.Timer timer_checkOpcStatus;
 		private System.Threading.Thread plcScanCommThread;
-		private NetTools.TimeOutMiliSecClass nPeriodicReadTime = new NetTools.TimeOutMiliSecClass();
+		private NetTools.TimeOutMiliSecClass periodicReadTimeOut = new NetTools.TimeOutMiliSecClass();
 
 		// PLC 읽기 프로그램 메인
 
@@ -474,10 +474,10 @@ namespace OpcClient
 			{
 				// Throttles periodic reads to opcClientConfig.nPeriodicReadTime milliseconds even
 				// though the read timer ticks far more often.
-				if(!nPeriodicReadTime.IsTimeOut(opcBasic.opcClientConfig.nPeriodicReadTime))
+				if(!periodicReadTimeOut.IsTimeOut(opcBasic.opcClientConfig.nPeriodicReadTime))
 					return;
 
-				nPeriodicReadTime.Reset();
+				periodicReadTimeOut.Reset();
 
 				for(int i=0; i<opcBasic.arrOpcServer.Count; i++)
 				{
